@@ -6,7 +6,7 @@ namespace カブラウザもどき
     /// <summary>
     /// getYahoo画像およびhtml取得用抽象クラス
     /// </summary>
-    public abstract class AbstractGetYahoo
+    public abstract partial class AbstractGetYahoo
     {
         public abstract string GetReplyUrl(string mid);          // 返信一覧リストのレスポンスアドレスを取得
         public abstract string GetThreadUrl(string mid);
@@ -24,6 +24,10 @@ namespace カブラウザもどき
         public abstract bool IsValidYahooCode(string code);
         public abstract string GetChartHtml(WebBrowser webBrowser1);
         public abstract int GetTopicId(string code);
+        /// <summary>
+        /// Rows per board list page; the scraper and the page-count arithmetic assume the same
+        /// size.
+        /// </summary>
         public abstract uint GetDisplayRows();
         /// <summary>
         /// Results are stored on the instance, not returned.
@@ -39,6 +43,9 @@ namespace カブラウザもどき
         /// </summary>
         public abstract void GetTitleLists(string longCode, int pageNo);
 
+        /// <summary>
+        /// Writes a stock's whole post history to a local file.
+        /// </summary>
         public abstract void SaveAllTitleList(string code);
 
         /// <summary>

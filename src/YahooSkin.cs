@@ -15,6 +15,13 @@ namespace カブラウザもどき
         private String skinHtml = "";
 
         /// <summary>
+        /// 既定のスキンで初期化
+        /// </summary>
+        public YahooSkin() : this("default.html")
+        {
+        }
+
+        /// <summary>
         /// Every placeholder starts empty, so tags that are never set are removed from the page
         /// instead of showing.
         /// </summary>
