@@ -100,7 +100,7 @@ namespace BoardBrowser.Tests
             board.Open("4321");
             board.context.selectedTitle = board.context.t[1].title;
             string body = board.yahoo.GetContents("94");
-            Assert.Equal("サンプル工業（4321）のチャート分析について。<br>kabu_taroの94番目の投稿です。", body);
+            Assert.Equal("サンプル工業（4321）の話題：チャート分析。<br>kabu_taroの94番目の投稿です。", body);
 
             YahooSkin skin = board.context.GetSkin();
             skin.set("&MESSAGE", body);
@@ -131,7 +131,7 @@ namespace BoardBrowser.Tests
             string[] lines = File.ReadAllLines(@"Logs/kabu/4321.dat");
             Assert.Equal(Numbers(95, 0), lines.Select(l => l.Split('\t')[0]).ToArray());
             Assert.Equal("0\tbbk3s0c4321\t4321.T\tサンプル工業", lines[95]);
-            Assert.Equal("7\t出来高増加 7\tnight_owl\t強く買いたい\t2026/11/05 23:00\tサンプル工業（4321）の出来高増加について。<br>night_owlの7番目の投稿です。", lines[88]);
+            Assert.Equal("7\t出来高増加 7\tnight_owl\t強く買いたい\t2026/11/05 23:00\tサンプル工業（4321）の話題：出来高増加。<br>night_owlの7番目の投稿です。", lines[88]);
         }
 
         [Fact]
@@ -144,7 +144,7 @@ namespace BoardBrowser.Tests
 
             string[] lines = File.ReadAllLines(@"Logs/kabu/4321.dat");
             Assert.Equal(Numbers(95, 2).Concat(new[] { "0" }), lines.Select(l => l.Split('\t')[0]));
-            Assert.Equal("7\t出来高増加 7\tnight_owl\t強く買いたい\t2026/11/05 23:00\tサンプル工業（4321）の出来高増加について。<br>night_owlの7番目の投稿です。", lines[88]);
+            Assert.Equal("7\t出来高増加 7\tnight_owl\t強く買いたい\t2026/11/05 23:00\tサンプル工業（4321）の話題：出来高増加。<br>night_owlの7番目の投稿です。", lines[88]);
         }
     }
 }

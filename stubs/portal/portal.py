@@ -33,7 +33,7 @@ def post(s, n):
     topic = DATA["topics"][(n + code) % len(DATA["topics"])]
     sender = DATA["senders"][(n + code) % len(DATA["senders"])]
     feeling = DATA["feelings"][(n * 7 + code) % len(DATA["feelings"])]
-    body = "%s（%s）の%sについて。<br>%sの%d番目の投稿です。" % (s["name"], s["code"], topic, sender, n)
+    body = "%s（%s）の話題：%s。<br>%sの%d番目の投稿です。" % (s["name"], s["code"], topic, sender, n)
     return dict(stock=s, n=n, time=time, title="%s %d" % (topic, n), sender=sender, feeling=feeling, body=body,
                 reply=n - 1 if n % 4 == 0 else "", replies=int((n + 1) % 4 == 0 and n < s["posts"]))
 
