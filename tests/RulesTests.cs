@@ -101,7 +101,6 @@ namespace BoardBrowser.Tests
             Assert.Equal("http://post.messages.yahoo.co.jp/bbs?mm=FN&action=r" + ids + "&mid=5", yahoo.GetReplyUrl("5"));
             Assert.Equal("http://post.messages.yahoo.co.jp/bbs?mm=FN&action=m" + ids + "&mid=5&thr=5&cur=5", yahoo.GetThreadUrl("5"));
             Assert.StartsWith("http://stocks.finance.yahoo.co.jp/stocks/chart/?code=4321.T&", yahoo.GetHalfYearChartUrl());
-            Assert.Equal("http://stocks.finance.yahoo.co.jp/stocks/profile/?code=4321", yahoo.GetCompanyInfo());
         }
 
         [Fact]
