@@ -561,8 +561,8 @@ namespace カブラウザもどき
 						return;
 					}
 					try {
-						targetUrl = GetBaseUrl();
 						ret = GetTopicId(context.GetCode());
+						targetUrl = GetBaseUrl();
 					} finally {
 						context.UnLock();
 					}
@@ -614,7 +614,9 @@ namespace カブラウザもどき
 								foreach (HtmlElement  tr in trs ) {
 									HtmlElementCollection tds = tr.GetElementsByTagName("TD");
 									int tileInt =0;
-									bool succ = int.TryParse(tds[0].InnerText, out tileInt);
+									bool succ = false;
+									if (tds.Count > 0)
+										succ = int.TryParse(tds[0].InnerText, out tileInt);
 									// Only nine-cell rows with a number above 1 are kept; index
 									// grows past context.t's size on long pages.
 									if (tds.Count == 9 && succ && tileInt > 1) {
@@ -715,6 +717,7 @@ namespace カブラウザもどき
 				return "contents get error!";
 				
 			} finally {
+				ndbLocalControl.DlControl = dlControlBackup;
 			}
 			return ret;
 		}
@@ -796,8 +799,10 @@ namespace カブラウザもどき
 			if (File.Exists(localPath)) {
 				return;
 			}
-			// The result of Lock is not checked.
-			context.Lock();
+			if (! context.Lock()) {
+				MessageBox.Show("銘柄コードは現在ロックされています\nしばらくお待ちください");
+				return;
+			}
 			try {
 				int tid = GetTopicId(code);
 				TitleLists two1 = new TitleLists();
@@ -898,7 +903,10 @@ namespace カブラウザもどき
 			if (File.Exists(localPath)) {
 				return;
 			}
-			context.Lock();
+			if (! context.Lock()) {
+				MessageBox.Show("銘柄コードは現在ロックされています\nしばらくお待ちください");
+				return;
+			}
 			try {
 				ndb.NavigateAndWait(GetBaseUrl());
 				context.maxTilteNo = GetMaxTitleNo(ndb.Document,false).ToString();

@@ -59,10 +59,12 @@ namespace カブラウザもどき
                                 else
                                 {
                                     // A marker after two ints means a longer code: the first int
-                                    // gives four bytes and only the first two bytes of the second
-                                    // are kept, so codes up to six characters round-trip.
+                                    // gives four bytes and the first two bytes of the second are
+                                    // kept, or one when the second is the 0xff padding of a
+                                    // five-character code, so codes up to six characters round-trip.
                                     code = Encoding.ASCII.GetString(BitConverter.GetBytes((int)last));
-                                    code += Encoding.ASCII.GetString(BitConverter.GetBytes((int)number), 0, 2);
+                                    byte[] rest = BitConverter.GetBytes((int)number);
+                                    code += Encoding.ASCII.GetString(rest, 0, rest[1] == 0xff ? 1 : 2);
                                 }
 
                                 codes[code] = new List<int>();
@@ -170,11 +172,13 @@ namespace カブラウザもどき
 
             int number = 0;
 
-            // The buffer is fixed at 1,000,000 bytes. Each message number takes 8 bytes, and more
-            // data than that throws IndexOutOfRangeException.
-            byte[] bytes = new byte[1000000];
+            // The buffer holds every code (at most its length plus 3 padding bytes and the 4-byte
+            // marker) and 8 bytes for each message number.
+            int capacity = 0;
+            foreach (String c in codes.Keys) capacity += c.Length + 7 + ((List<int>)codes[c]).Count * 8;
+            byte[] bytes = new byte[capacity];
 
-            for (int i = 0; i < 1000000; i++) bytes[i] = 0;
+            for (int i = 0; i < capacity; i++) bytes[i] = 0;
 
             // File layout per code: the ASCII bytes padded to whole ints, a -2 int, then each
             // message number followed by a -1 int. The loader reads this back.

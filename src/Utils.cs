@@ -84,9 +84,7 @@ namespace カブラウザもどき
             {
                 if (element.InnerText != null)
                 {
-                    // Only a match after the first character counts, so text that begins with txt
-                    // is not found.
-                    if (element.InnerText.IndexOf(txt) > 0)
+                    if (element.InnerText.IndexOf(txt) != -1)
                     {
                         getElement = element;
                         break;
@@ -110,7 +108,7 @@ namespace カブラウザもどき
                 {
                     // Other cells may carry the mood label too; the left-aligned TD is the one
                     // returned.
-                    if (element.InnerText.IndexOf("投稿時の気持ち: ") > 0)
+                    if (element.InnerText.IndexOf("投稿時の気持ち: ") != -1)
                     {
                         if (element.GetAttribute("align") == "left")
                         {

@@ -51,6 +51,22 @@ namespace BoardBrowser.Tests
             {
                 return context.t.Select(t => t.titleNo).Where(no => no != "").ToArray();
             }
+
+            // A save while another job holds the lock: refused with a message (closed here), and the
+            // lock stays with its holder.
+            public void SaveWhileLocked(System.Action<string> save)
+            {
+                Assert.True(context.Lock());
+                using (Timer ok = new Timer { Interval = 200 })
+                {
+                    ok.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().ToArray()) box.Close(); };
+                    ok.Start();
+                    save("4321");
+                }
+                Assert.False(File.Exists(@"Logs/kabu/4321.dat"));
+                Assert.False(context.Lock());
+                context.UnLock();
+            }
         }
 
         private static string[] Numbers(int from, int to)
@@ -63,6 +79,7 @@ namespace BoardBrowser.Tests
         {
             Board board = new Board();
             Assert.True(board.Open("4321"));
+            Assert.Contains("&tid=bbk3s0c4321&", board.list.Url.ToString());
             Assert.Equal("サンプル工業", board.context.comapnyName);
             Assert.Equal("4321.T", board.context.GetCodeAndExchange());
             Assert.Equal(Numbers(95, 56), board.Rows());
@@ -126,6 +143,7 @@ namespace BoardBrowser.Tests
             File.Delete(@"Logs/kabu/4321.dat");
             Board board = new Board();
             board.Open("4321");
+            board.SaveWhileLocked(board.yahoo.SaveAllTitleList);
             board.yahoo.SaveAllTitleList("4321");
 
             string[] lines = File.ReadAllLines(@"Logs/kabu/4321.dat");
@@ -140,6 +158,7 @@ namespace BoardBrowser.Tests
             File.Delete(@"Logs/kabu/4321.dat");
             Board board = new Board();
             board.Open("4321");
+            board.SaveWhileLocked(board.yahoo.SaveAllTitleList2);
             board.yahoo.SaveAllTitleList2("4321");
 
             string[] lines = File.ReadAllLines(@"Logs/kabu/4321.dat");

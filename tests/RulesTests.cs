@@ -22,12 +22,19 @@ namespace BoardBrowser.Tests
             visited.AddMessage("4321", "95");
             visited.AddMessage("4321", "7");
             visited.AddMessage("1301", "3");
+            visited.AddMessage("13010", "2");
+            for (int mid = 1; mid <= 125000; mid++)
+            {
+                visited.AddMessage("3864", mid.ToString());
+            }
             visited.Save();
 
             KVisited restarted = new KVisited();
             Assert.Equal(new List<int> { 95, 7 }, restarted.GetMessages("4321"));
             Assert.True(restarted.GetMessagesHt("1301").ContainsKey("3"));
-            Assert.Null(restarted.GetMessages("3864"));
+            Assert.Equal(new List<int> { 2 }, restarted.GetMessages("13010"));
+            Assert.Equal(125000, restarted.GetMessages("3864").Count);
+            Assert.Null(restarted.GetMessages("9999"));
         }
 
         [Fact]

@@ -54,7 +54,7 @@ def block(p):
     """One post: its s130 cell sits six parents below the tbody that holds its header row, name and feeling."""
     return ('<table class="post"><tbody><tr><td>%d</td><td>%s</td><td>%s [No.%d / %d]</td></tr>'
             '<tr><td colspan="3"><table><tbody><tr><td class="s130">%s</td></tr></tbody></table></td></tr>'
-            '<tr><td class="nameId" colspan="2">投稿者: %s</td><td align="left">&nbsp;投稿時の気持ち: %s</td></tr>'
+            '<tr><td class="nameId" colspan="2">投稿者: %s</td><td align="left">投稿時の気持ち: %s</td></tr>'
             "</tbody></table>") % (p["n"], escape(p["title"]), p["time"].strftime(FMT), p["n"],
                                    p["stock"]["posts"], p["body"], sender_link(p), p["feeling"])
 
@@ -87,7 +87,7 @@ def board_list(s, q):
                    % (p["n"], BBS, ids(s), p["n"], escape(p["title"]), p["reply"], p["replies"], sender_link(p),
                       p["feeling"], p["n"] * 7 % 10, p["n"] * 3 % 5, p["time"].strftime(FMT))
                    for p in posts(s) if top - 40 < p["n"] <= top)
-    header = "<tr><td>No.</td><td>タイトル</td><td>返信先</td><td>返信数</td><td>投稿者</td><td>投稿時の気持ち</td><td>参考になる</td><td>参考にならない</td><td>投稿時間</td></tr>"
+    header = "<tr><th>No.</th><th>タイトル</th><th>返信先</th><th>返信数</th><th>投稿者</th><th>投稿時の気持ち</th><th>参考になる</th><th>参考にならない</th><th>投稿時間</th></tr>"
     info = ('<div class="kabu_meigara"><a href="http://stocks.finance.yahoo.co.jp/stocks/detail/?code=%s.%s">%s</a>【%s】</div>'
             '<div class="kabu_date">%s</div><div class="kabu_number_price">%s</div><div class="kabu_number_change">%s</div>'
             '<img src="http://rchart.yahoo.co.jp/t?s=%s.%s&amp;t=1d">'
