@@ -12,13 +12,13 @@ namespace カブラウザもどき
         public abstract string GetThreadUrl(string mid);
         public abstract string GetHalfYearChartUrl();
         public abstract string GetNewsUrl();             // 相場ニュースを取得するレスポンスアドレスを取得
-        public abstract string GetColum();               // 日本証券アナリスト協会編　証券分析のためのコラムを取得するレスポンスアドレスを取得
+        public abstract string GetColumn();               // 日本証券アナリスト協会編　証券分析のためのコラムを取得するレスポンスアドレスを取得
         public abstract string GetCompanyInfo();         // 企業情報を取得するレスポンスアドレスを取得
         public abstract string GetDailyRankingUrl();     // 売買代金デイリーランキングを取得するレスポンスアドレスを取得
         public abstract string GetWeeklyRankingUrl();    // 売買代金ウィークリーランキングを取得するレスポンスアドレスを取得
         public abstract string GetMonthlyRankingUrl();   // 売買代金マンスリーランキングを取得するレスポンスアドレスを取得
         public abstract string GetBaseUrl();             // ベースアドレスを取得する
-        public abstract string GetMassageUrl(string mid);     // 掲示板ペーツ1番、2番、3番
+        public abstract string GetMessageUrl(string mid);     // 掲示板ページ1番、2番、3番
         public abstract string GetMessageListFromUserId(string sender);   // 掲示板の最初のページにおいて選択したIDの書き込みを順に表示する。
         public abstract string GetPostedSelf();          // 自分の投稿が順にレスポンスされる。
         public abstract bool IsValidYahooCode(string code);
@@ -35,7 +35,7 @@ namespace カブラウザもどき
         public abstract void GetOtherInfo(string code, HtmlDocument doc);
         public abstract int GetMaxTitleNo(HtmlDocument doc, bool isCheckLock);
         public abstract int GetSid(string code);
-        public abstract int GetBorad(string code);
+        public abstract int GetBoard(string code);
         public abstract string GetContents(string mid);
 
         /// <summary>

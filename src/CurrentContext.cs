@@ -9,10 +9,10 @@ namespace カブラウザもどき
         public string sid = "";
         public string board = "";
         public string title = "";
-        public string comapnyName = "";
+        public string companyName = "";
         public string close = "";
         public string change = "";
-        public string maxTilteNo = "0";
+        public string maxTitleNo = "0";
         public string postUrl = "";
         public string selectedTitle = "";
         public string nextPage = "";
@@ -51,11 +51,11 @@ namespace カブラウザもどき
             tid = "";
             sid = "";
             board = "";
-            comapnyName = "";
+            companyName = "";
             codeAndExchange = "";
             close = "";
             change = "";
-            maxTilteNo = "0";
+            maxTitleNo = "0";
             nextPage = "";
             prevPage = "";
             ClearTitleList();
@@ -81,7 +81,7 @@ namespace カブラウザもどき
 
         public int GetMaxTitleNo()
         {
-            return int.Parse(maxTilteNo);
+            return int.Parse(maxTitleNo);
         }
 
         /// <summary>

@@ -90,7 +90,7 @@ namespace カブラウザもどき
             ToolStripMenuItem page = new ToolStripMenuItem("ページ");
             page.DropDownItems.Add("掲示板", null, (s, e) => viewer.NavigateAndWait(yahoo.GetBaseUrl()));
             page.DropDownItems.Add("ニュース", null, (s, e) => viewer.NavigateAndWait(yahoo.GetNewsUrl()));
-            page.DropDownItems.Add("コラム", null, (s, e) => viewer.NavigateAndWait(yahoo.GetColum()));
+            page.DropDownItems.Add("コラム", null, (s, e) => viewer.NavigateAndWait(yahoo.GetColumn()));
             page.DropDownItems.Add("企業情報", null, (s, e) => viewer.NavigateAndWait(yahoo.GetCompanyInfo()));
             page.DropDownItems.Add("半年チャート", null, (s, e) => viewer.NavigateAndWait(yahoo.GetHalfYearChartUrl()));
             page.DropDownItems.Add("チャート画像", null, (s, e) => viewer.DocumentText = yahoo.GetChartHtml(viewer));
@@ -100,7 +100,7 @@ namespace カブラウザもどき
             page.DropDownItems.Add("自分の投稿", null, (s, e) => viewer.NavigateAndWait(yahoo.GetPostedSelf()));
             page.DropDownItems.Add("最初の40件（固定掲示板）", null, (s, e) => viewer.NavigateAndWait(yahoo.GetLoadUrl()));
             ToolStripMenuItem post = new ToolStripMenuItem("投稿");
-            post.DropDownItems.Add("メッセージ", null, (s, e) => OpenPost(0, yahoo.GetMassageUrl));
+            post.DropDownItems.Add("メッセージ", null, (s, e) => OpenPost(0, yahoo.GetMessageUrl));
             post.DropDownItems.Add("返信一覧", null, (s, e) => OpenPost(0, yahoo.GetReplyUrl));
             post.DropDownItems.Add("スレッド", null, (s, e) => OpenPost(0, yahoo.GetThreadUrl));
             post.DropDownItems.Add("投稿者の書き込み", null, (s, e) => OpenPost(2, yahoo.GetMessageListFromUserId));
@@ -131,7 +131,7 @@ namespace カブラウザもどき
             {
                 return;
             }
-            yahoo.GetBorad(code);
+            yahoo.GetBoard(code);
             yahoo.GetSid(code);
             yahoo.GetTitleLists(code, 0);
             yahoo.GetTopicId(((NonDispBrowser)ndbControl.GetBrowser()).Document, true);

@@ -100,7 +100,7 @@ namespace カブラウザもどき
 		}
 
 		// コラムURLを取得
-		public override string GetColum() {
+		public override string GetColumn() {
 			if (context.GetCode().Equals("")) {
 				return "";
 			}
@@ -154,7 +154,7 @@ namespace カブラウザもどき
 		}
 
 		// mid番号のメッセージを取得するURLを返す
-		public override string GetMassageUrl(string mid) {
+		public override string GetMessageUrl(string mid) {
 			if (context.GetCode().Equals("")) {
 				return "";
 			}
@@ -216,7 +216,7 @@ namespace カブラウザもどき
 					string company = doc.Title.ToString();
 					// The company name is the title text before the first '【'; with no bracket the
 					// whole title is kept.
-					context.comapnyName = company.Split(new char[] {'【'})[0];
+					context.companyName = company.Split(new char[] {'【'})[0];
 					console.AppendText(doc.Title.ToString()+ "\r\n");
 					string attrib = "";
 					HtmlElementCollection ie          = doc.GetElementsByTagName("A");
@@ -410,7 +410,7 @@ namespace カブラウザもどき
 					}
 				}
 				// Stored even when it is -1.
-				context.maxTilteNo = maxNo.ToString();
+				context.maxTitleNo = maxNo.ToString();
 			} finally {
 				if (isCheckLock) {
 					context.UnLock();
@@ -454,7 +454,7 @@ namespace カブラウザもどき
 						case "kabu_meigara" :
 							context.title = elem.InnerText;
 							if (elem.GetElementsByTagName("A").Count > 0) {
-								context.comapnyName = elem.GetElementsByTagName("A")[0].InnerText;
+								context.companyName = elem.GetElementsByTagName("A")[0].InnerText;
 								count ++;
 							}
 							break;
@@ -503,7 +503,7 @@ namespace カブラウザもどき
 		}
 
 		// TopicID用のSession番号取得
-		public override int GetBorad(string code) {
+		public override int GetBoard(string code) {
 
 			// Same rule as GetSid, using the second comma field for the board.
 			int ret = -1;
@@ -641,7 +641,7 @@ namespace カブラウザもどき
 					}
 		
 					// Scrapes price and name only the first time for a stock.
-					if (context.comapnyName == "") {
+					if (context.companyName == "") {
 						GetOtherInfo(context.GetCode(),doc);
 					}
 				} finally {
@@ -670,7 +670,7 @@ namespace カブラウザもどき
 			NonDispBrowser ndb = (NonDispBrowser)ndbLocalControl.GetBrowser();  
 
 			try {
-				string url= GetMassageUrl(mid);
+				string url= GetMessageUrl(mid);
 
 				console2.Text = url;
 				if (! ndb.NavigateAndWait(url))
@@ -814,8 +814,8 @@ namespace カブラウザもどき
 					writer.WriteLine("0" + Form1.delimiter
 					                 + context.tid + Form1.delimiter
 					                 + context.GetCodeAndExchange()  + Form1.delimiter
-					                 + context.comapnyName );
-					context.maxTilteNo = GetMaxTitleNo(ndb.Document,false).ToString();
+					                 + context.companyName );
+					context.maxTitleNo = GetMaxTitleNo(ndb.Document,false).ToString();
 					int i =0;
 
 					// Page limit is max/40+1, e.g. max 95 gives 3 pages.
@@ -909,16 +909,16 @@ namespace カブラウザもどき
 			}
 			try {
 				ndb.NavigateAndWait(GetBaseUrl());
-				context.maxTilteNo = GetMaxTitleNo(ndb.Document,false).ToString();
+				context.maxTitleNo = GetMaxTitleNo(ndb.Document,false).ToString();
 				// Starts at the newest five and walks back by "前の5件".
-				ndb.NavigateAndWait(GetMatomeUrl(context.maxTilteNo));
+				ndb.NavigateAndWait(GetMatomeUrl(context.maxTitleNo));
 
 				string tPath = @".\Logs\kabu\" + code + ".dat";
 				using (StreamWriter writer = new StreamWriter(tPath,true)) {
 					writer.WriteLine("0" + Form1.delimiter
 					                 + context.tid + Form1.delimiter
 					                 + context.GetCodeAndExchange()  + Form1.delimiter
-					                 + context.comapnyName );
+					                 + context.companyName );
 
 					int i =0;
 
@@ -960,9 +960,9 @@ namespace カブラウザもどき
 							}
 							// タイトル
 							list.title = el5.GetElementsByTagName("TD")[1].InnerText.Trim();
-							// ParseTile's first part is the send time, the second must parse as an
+							// ParseTitle's first part is the send time, the second must parse as an
 							// integer, the third is the message number.
-							string[] str =Utils.ParseTile(el5.GetElementsByTagName("TD")[2].InnerText);
+							string[] str =Utils.ParseTitle(el5.GetElementsByTagName("TD")[2].InnerText);
 							list.sendTime = str[0];
 							maxNo = int.Parse(str[1]);
 							list.titleNo = str[2];
@@ -996,7 +996,7 @@ namespace カブラウザもどき
 							}
 							// タイトル
 							list.title = el9.GetElementsByTagName("TD")[1].InnerText.Trim();
-							string[] str =Utils.ParseTile(el9.GetElementsByTagName("TD")[2].InnerText);
+							string[] str =Utils.ParseTitle(el9.GetElementsByTagName("TD")[2].InnerText);
 							list.sendTime = str[0];
 							maxNo = int.Parse(str[1]);
 							list.titleNo = str[2];
@@ -1029,7 +1029,7 @@ namespace カブラウザもどき
 							}
 							// タイトル
 							list.title = elA.GetElementsByTagName("TD")[1].InnerText;
-							string[] str =Utils.ParseTile(elA.GetElementsByTagName("TD")[2].InnerText);
+							string[] str =Utils.ParseTitle(elA.GetElementsByTagName("TD")[2].InnerText);
 							list.sendTime = str[0];
 							maxNo = int.Parse(str[1]);
 							list.titleNo = str[2];
@@ -1062,7 +1062,7 @@ namespace カブラウザもどき
 							}
 							// タイトル
 							list.title = elD.GetElementsByTagName("TD")[1].InnerText.Trim();
-							string[] str =Utils.ParseTile(elD.GetElementsByTagName("TD")[2].InnerText);
+							string[] str =Utils.ParseTitle(elD.GetElementsByTagName("TD")[2].InnerText);
 							list.sendTime = str[0];
 							maxNo = int.Parse(str[1]);
 							list.titleNo = str[2];
@@ -1094,7 +1094,7 @@ namespace カブラウザもどき
 							}
 							// タイトル
 							list.title = elG.GetElementsByTagName("TD")[1].InnerText.Trim();
-							string[] str =Utils.ParseTile(elG.GetElementsByTagName("TD")[2].InnerText);
+							string[] str =Utils.ParseTitle(elG.GetElementsByTagName("TD")[2].InnerText);
 							list.sendTime = str[0];
 							maxNo = int.Parse(str[1]);
 							list.titleNo = str[2];

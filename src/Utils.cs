@@ -127,7 +127,7 @@ namespace カブラウザもどき
         /// Returns {name, ratio, No.}, or null when no date-time is found. Text without '[' or
         /// without '/' after it throws IndexOutOfRangeException.
         /// </summary>
-        public static string[] ParseTile(string src)
+        public static string[] ParseTitle(string src)
         {
             string[] ret = new string[3];
 

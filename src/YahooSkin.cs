@@ -138,7 +138,7 @@ namespace カブラウザもどき
             yTemplate["&TITLE"] = context.selectedTitle;
             yTemplate["&CODE"] = context.GetCodeAndExchange();
             yTemplate["&COUNT"] = context.GetMaxTitleNo().ToString();
-            yTemplate["&COMPANYNAME"] = context.comapnyName;
+            yTemplate["&COMPANYNAME"] = context.companyName;
             yTemplate["&CHARTURL"] = "http://stocks.finance.yahoo.co.jp/stocks/chart/?code=" + context.GetCodeAndExchange();
             yTemplate["&CHARTIMG"] = "http://rchart.yahoo.co.jp/t?s=" + context.GetCodeAndExchange();
 

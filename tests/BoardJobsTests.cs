@@ -40,7 +40,7 @@ namespace BoardBrowser.Tests
                 {
                     return false;
                 }
-                yahoo.GetBorad(code);
+                yahoo.GetBoard(code);
                 yahoo.GetSid(code);
                 yahoo.GetTitleLists(code, 0);
                 yahoo.GetTopicId(list.Document, true);
@@ -80,7 +80,7 @@ namespace BoardBrowser.Tests
             Board board = new Board();
             Assert.True(board.Open("4321"));
             Assert.Contains("&tid=bbk3s0c4321&", board.list.Url.ToString());
-            Assert.Equal("サンプル工業", board.context.comapnyName);
+            Assert.Equal("サンプル工業", board.context.companyName);
             Assert.Equal("4321.T", board.context.GetCodeAndExchange());
             Assert.Equal(Numbers(95, 56), board.Rows());
             Assert.Equal("決算の見通し 95", board.context.t[0].title);
@@ -89,7 +89,7 @@ namespace BoardBrowser.Tests
 
             // another stock replaces the first one's values
             Assert.True(board.Open("1301"));
-            Assert.Equal("みほん水産", board.context.comapnyName);
+            Assert.Equal("みほん水産", board.context.companyName);
             Assert.Equal(Numbers(7, 2), board.Rows());
 
             Assert.False(board.Open("9999"));

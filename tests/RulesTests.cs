@@ -43,9 +43,9 @@ namespace BoardBrowser.Tests
             CurrentContext context = new CurrentContext();
             context.SetCode("4321");
             context.SetCodeAndExchange("4321.T");
-            context.comapnyName = "サンプル工業";
+            context.companyName = "サンプル工業";
             context.selectedTitle = "決算の見通し 95";
-            context.maxTilteNo = "95";
+            context.maxTitleNo = "95";
             YahooSkin skin = new YahooSkin();
             skin.ContextToSkin(context);
             skin.set("&MESSAGE", "本文です");
@@ -60,10 +60,10 @@ namespace BoardBrowser.Tests
         }
 
         [Fact]
-        public void ParseTileSplitsAPostHeaderAndSkipsABlankLine()
+        public void ParseTitleSplitsAPostHeaderAndSkipsABlankLine()
         {
-            Assert.Equal(new[] { "2026/12/01 15:00", "95", "94" }, Utils.ParseTile("2026/12/01 15:00 [No.94 / 95]"));
-            Assert.Null(Utils.ParseTile(""));
+            Assert.Equal(new[] { "2026/12/01 15:00", "95", "94" }, Utils.ParseTitle("2026/12/01 15:00 [No.94 / 95]"));
+            Assert.Null(Utils.ParseTitle(""));
         }
 
         [Fact]
@@ -93,9 +93,9 @@ namespace BoardBrowser.Tests
             GetYahoo yahoo = new GetYahoo(context, new TextBox(), status,
                 new WebBrowserController(new NonDispBrowser(status)), new Hashtable());
             Func<string>[] builders = {
-                yahoo.GetBaseUrl, yahoo.GetNewsUrl, yahoo.GetColum, yahoo.GetCompanyInfo, yahoo.GetHalfYearChartUrl,
+                yahoo.GetBaseUrl, yahoo.GetNewsUrl, yahoo.GetColumn, yahoo.GetCompanyInfo, yahoo.GetHalfYearChartUrl,
                 yahoo.GetDailyRankingUrl, yahoo.GetWeeklyRankingUrl, yahoo.GetMonthlyRankingUrl,
-                () => yahoo.GetMassageUrl("5"), () => yahoo.GetReplyUrl("5"), () => yahoo.GetThreadUrl("5"),
+                () => yahoo.GetMessageUrl("5"), () => yahoo.GetReplyUrl("5"), () => yahoo.GetThreadUrl("5"),
                 () => yahoo.GetMessageListFromUserId("kabu_taro") };
             Assert.All(builders, build => Assert.Equal("", build()));
 
@@ -104,7 +104,7 @@ namespace BoardBrowser.Tests
             context.tid = "bbk3s0c4321";
             string ids = "&board=1004321&tid=bbk3s0c4321&sid=1004321";
             Assert.Equal("http://messages.yahoo.co.jp/bbs?action=topics" + ids, yahoo.GetBaseUrl());
-            Assert.Equal("http://messages.yahoo.co.jp/bbs?.mm=FN&action=m" + ids + "&mid=5", yahoo.GetMassageUrl("5"));
+            Assert.Equal("http://messages.yahoo.co.jp/bbs?.mm=FN&action=m" + ids + "&mid=5", yahoo.GetMessageUrl("5"));
             Assert.Equal("http://post.messages.yahoo.co.jp/bbs?mm=FN&action=r" + ids + "&mid=5", yahoo.GetReplyUrl("5"));
             Assert.Equal("http://post.messages.yahoo.co.jp/bbs?mm=FN&action=m" + ids + "&mid=5&thr=5&cur=5", yahoo.GetThreadUrl("5"));
             Assert.StartsWith("http://stocks.finance.yahoo.co.jp/stocks/chart/?code=4321.T&", yahoo.GetHalfYearChartUrl());
