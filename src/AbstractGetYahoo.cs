@@ -54,7 +54,7 @@ namespace カブラウザもどき
         /// </summary>
         protected CurrentContext context = null;
         protected TextBox console = null;
-        protected StatusStrip console2 = null;
+        protected StatusStrip statusStrip = null;
         protected WebBrowserController ndbControl = null;
         protected int displayRows = 0;
         protected Hashtable edinetlist = null;

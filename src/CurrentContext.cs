@@ -17,7 +17,7 @@ namespace カブラウザもどき
         public string selectedTitle = "";
         public string nextPage = "";
         public string prevPage = "";
-        public TitleLists[] t = new TitleLists[0];
+        public TitleLists[] titleLists = new TitleLists[0];
 
         private string code = "";
         private string codeAndExchange = "";
@@ -29,7 +29,7 @@ namespace カブラウザもどき
         /// </summary>
         public void SetYahooInstance(AbstractGetYahoo yahoo)
         {
-            t = new TitleLists[yahoo.GetDisplayRows()];
+            titleLists = new TitleLists[yahoo.GetDisplayRows()];
             ClearTitleList();
         }
 
@@ -104,9 +104,9 @@ namespace カブラウザもどき
 
         public void ClearTitleList()
         {
-            for (int i = 0; i < t.Length; i++)
+            for (int i = 0; i < titleLists.Length; i++)
             {
-                t[i] = new TitleLists();
+                titleLists[i] = new TitleLists();
             }
         }
 

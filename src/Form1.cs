@@ -150,7 +150,7 @@ namespace カブラウザもどき
             Hashtable read = visited.GetMessagesHt(context.GetCode());
             listView.BeginUpdate();
             listView.Items.Clear();
-            foreach (TitleLists t in context.t)
+            foreach (TitleLists t in context.titleLists)
             {
                 if (t.titleNo == "")
                 {

@@ -33,12 +33,12 @@ namespace カブラウザもどき
 		/// <summary>
 		/// コンストラクタ
 		/// </summary>
-		public GetYahoo(CurrentContext context,    TextBox console, StatusStrip console2,
+		public GetYahoo(CurrentContext context,    TextBox console, StatusStrip statusStrip,
 			WebBrowserController ndbControl, Hashtable edinetlist)
 		{
 			this.context      =context;
 			this.console      =console;
-			this.console2     =console2;
+			this.statusStrip  =statusStrip;
 			this.ndbControl   =ndbControl;
 			this.edinetlist   =edinetlist;
 
@@ -46,7 +46,7 @@ namespace カブラウザもどき
 			context.SetYahooInstance(this);
 
 			// 非表示WebBrowserの初期化をする
-			ndbLocal = new NonDispBrowser(console2);
+			ndbLocal = new NonDispBrowser(statusStrip);
 			this.ndbLocalControl = new WebBrowserController(ndbLocal);
 		}
 
@@ -219,8 +219,8 @@ namespace カブラウザもどき
 					context.companyName = company.Split(new char[] {'【'})[0];
 					console.AppendText(doc.Title.ToString()+ "\r\n");
 					string attrib = "";
-					HtmlElementCollection ie          = doc.GetElementsByTagName("A");
-					foreach (HtmlElement elem in ie) {
+					HtmlElementCollection anchors = doc.GetElementsByTagName("A");
+					foreach (HtmlElement elem in anchors) {
 						attrib = elem.GetAttribute("href");
 						// Sets the code before the comparisons, because they build the expected
 						// link from it.
@@ -301,7 +301,7 @@ namespace カブラウザもどき
 
 			int ret = 0;
 			bool flag = false;
-			bool surce = false;
+			bool found = false;
 			string line = "";
 
 			if (doc.Title.ToString().Equals("Yahoo!掲示板 - エラー")) {
@@ -613,18 +613,18 @@ namespace カブラウザもどき
 								HtmlElementCollection trs = elem.GetElementsByTagName("TR");
 								foreach (HtmlElement  tr in trs ) {
 									HtmlElementCollection tds = tr.GetElementsByTagName("TD");
-									int tileInt =0;
+									int titleNo =0;
 									bool succ = false;
 									if (tds.Count > 0)
-										succ = int.TryParse(tds[0].InnerText, out tileInt);
+										succ = int.TryParse(tds[0].InnerText, out titleNo);
 									// Only nine-cell rows with a number above 1 are kept; index
 									// grows past context.t's size on long pages.
-									if (tds.Count == 9 && succ && tileInt > 1) {
-										context.t[index].titleNo = tileInt.ToString();          // メッセージ番号
-										context.t[index].title = tds[1].InnerText;          // タイトル
-										context.t[index].sender = tds[4].InnerText;          // ハンドル
-										context.t[index].emotion = tds[5].InnerText;          // 気分
-										context.t[index].sendTime = tds[8].InnerText;          // 投稿時間
+									if (tds.Count == 9 && succ && titleNo > 1) {
+										context.titleLists[index].titleNo = titleNo.ToString();          // メッセージ番号
+										context.titleLists[index].title = tds[1].InnerText;          // タイトル
+										context.titleLists[index].sender = tds[4].InnerText;          // ハンドル
+										context.titleLists[index].emotion = tds[5].InnerText;          // 気分
+										context.titleLists[index].sendTime = tds[8].InnerText;          // 投稿時間
 										index++;
 									}
 								}
@@ -672,7 +672,7 @@ namespace カブラウザもどき
 			try {
 				string url= GetMessageUrl(mid);
 
-				console2.Text = url;
+				statusStrip.Text = url;
 				if (! ndb.NavigateAndWait(url))
 				{
 					console.AppendText("（｡・-・）失敗ｼﾀﾖｳﾀﾞ...もう一回やって！\r\n");
@@ -691,7 +691,7 @@ namespace カブラウザもどき
 
 				YahooSkin yahooSkin = context.GetSkin();
 				yahooSkin.ContextToSkin(context);
-				bool surce=false;
+				bool found=false;
 				foreach (HtmlElement elem in tds) {
 					string line = elem.GetAttribute("className");
 					if (line == null){
@@ -703,12 +703,12 @@ namespace カブラウザもどき
 							// The first TD with class s130 holds the body; line breaks become
 							// <BR>.
 							ret = elem.InnerHtml.Replace("\r\n","<BR>");
-							surce=true;
+							found=true;
 							break;
 						default:
 							break;
 					}
-					if (surce) {
+					if (found) {
 						break;
 					}
 				}
@@ -730,7 +730,7 @@ namespace カブラウザもどき
 			try {
 				string targetUrl = "http://m.finance.yahoo.co.jp/stock/bbs?code="+context.GetCode();
 				ndb.NavigateAndWait(targetUrl);
-				bool surce=false;
+				bool found=false;
 				HtmlDocument doc = ndb.Document;
 				HtmlElementCollection all   = doc.All;
 				HtmlElementCollection divs  = doc.GetElementsByTagName("article");
@@ -768,10 +768,10 @@ namespace カブラウザもどき
 					if (elem2.GetAttribute("className")=="title")
 					{
 						if (elem2.InnerText.IndexOf(mid)!=-1) {
-							surce=true;
+							found=true;
 						}
 					}
-					if (elem2.GetAttribute("className")=="text" && surce==true) {
+					if (elem2.GetAttribute("className")=="text" && found==true) {
 						if (elem2.InnerText.IndexOf(mid)!=-1) {
 							return elem2.InnerHtml;
 						}
@@ -794,7 +794,7 @@ namespace カブラウザもどき
 			}
 
 			NonDispBrowser ndb = (NonDispBrowser)ndbControl.GetBrowser();  
-			bool brakeFlag = false;
+			bool breakFlag = false;
 			string localPath = @".\Logs\kabu\"+ code + ".dat";
 			if (File.Exists(localPath)) {
 				return;
@@ -805,7 +805,7 @@ namespace カブラウザもどき
 			}
 			try {
 				int tid = GetTopicId(code);
-				TitleLists two1 = new TitleLists();
+				TitleLists list = new TitleLists();
 				ndb.NavigateAndWait(GetBaseUrl());
 				string tPath = @".\Logs\kabu\"+ code + ".dat";
 				using (StreamWriter writer = new StreamWriter(tPath,true)) {
@@ -820,7 +820,7 @@ namespace カブラウザもどき
 
 					// Page limit is max/40+1, e.g. max 95 gives 3 pages.
 					for(i=0;i<(context.GetMaxTitleNo()/40+1);i++)  {
-						console2.Text = ndb.Url.ToString();
+						statusStrip.Text = ndb.Url.ToString();
 						HtmlDocument doc = ndb.Document;
 						context.prevPage = "";
 						foreach (HtmlElement elem in doc.GetElementsByTagName("A")) {
@@ -839,22 +839,22 @@ namespace カブラウザもどき
 									HtmlElementCollection trs = elem.GetElementsByTagName("TR");
 									foreach (HtmlElement  tr in trs ) {
 										HtmlElementCollection tds = tr.GetElementsByTagName("TD");
-										int tileInt =0;
+										int titleNo =0;
 										bool succ = false;
 										if (tds.Count > 0)
-											succ = int.TryParse(tds[0].InnerText, out tileInt);
+											succ = int.TryParse(tds[0].InnerText, out titleNo);
 
 										// Rows above the top number read at the start are left
 										// out, so posts added during the run are skipped.
-										if (tds.Count == 9 && succ && tileInt > 1 && tileInt <= context.GetMaxTitleNo()) {
-											two1.titleNo =tileInt.ToString();          // メッセージ番号
-											two1.title = tds[1].InnerText;          // タイトル
-											two1.sender = tds[4].InnerText;          // ハンドル
-											two1.emotion = tds[5].InnerText;          // 気分
-											two1.sendTime = tds[8].InnerText;          // 投稿時間
+										if (tds.Count == 9 && succ && titleNo > 1 && titleNo <= context.GetMaxTitleNo()) {
+											list.titleNo =titleNo.ToString();          // メッセージ番号
+											list.title = tds[1].InnerText;          // タイトル
+											list.sender = tds[4].InnerText;          // ハンドル
+											list.emotion = tds[5].InnerText;          // 気分
+											list.sendTime = tds[8].InnerText;          // 投稿時間
 											// Every row costs one extra page load for its body.
-											two1.content = GetContents(two1.titleNo);
-											two1.WriteLine2(writer);
+											list.content = GetContents(list.titleNo);
+											list.WriteLine2(writer);
 											index++;
 											if (index % 100 == 0) {
 												writer.Flush();
@@ -863,12 +863,12 @@ namespace カブラウザもどき
 									}
 								}
 							}
-							if (brakeFlag) {
+							if (breakFlag) {
 								break;
 							}
 
 						}
-						if (brakeFlag) {
+						if (breakFlag) {
 							break;
 						}
 						console.AppendText(context.prevPage + "\r\n");
@@ -924,7 +924,7 @@ namespace カブラウザもどき
 
 					// Page limit is max/5+1, e.g. max 23 gives 5 pages.
 					for(i=0;i<(context.GetMaxTitleNo()/5+1);i++)  {
-						console2.Text = ndb.Url.ToString();
+						statusStrip.Text = ndb.Url.ToString();
 						HtmlDocument doc = ndb.Document;
 						if (doc.Title=="Yahoo!掲示板 - エラー")
 						{

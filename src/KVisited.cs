@@ -45,9 +45,9 @@ namespace カブラウザもどき
                         // EndOfStreamException, which is the normal way out.
                         while (true)
                         {
-                            int n40 = br.ReadInt32();
+                            int value = br.ReadInt32();
 
-                            if (n40 == -2)
+                            if (value == -2)
                             {
 
                                 if (last == -1)
@@ -71,7 +71,7 @@ namespace カブラウザもどき
 
                                 endFlag = true;
                             }
-                            else if (n40 == -1)
+                            else if (value == -1)
                             {
                                 ((List<int>)codes[code]).Add(number);
                                 endFlag = true;
@@ -82,7 +82,7 @@ namespace カブラウザもどき
                                 // starts a new run; otherwise the previous int is kept as the
                                 // first half of a two-int code.
                                 last = endFlag ? -1 : number;
-                                number = n40;
+                                number = value;
                                 endFlag = false;
                             }
                         }

@@ -141,18 +141,18 @@ namespace カブラウザもどき
             }
 
             //掛け率
-            string strKakeriru = src.Split(new char[] { '[' })[1].Split(new char[] { '/' })[1].Replace("]", "").TrimEnd().TrimStart();
+            string strKakeritsu = src.Split(new char[] { '[' })[1].Split(new char[] { '/' })[1].Replace("]", "").TrimEnd().TrimStart();
 
             //No.
             string strNo = src.Split(new char[] { '[' })[1].Split(new char[] { '/' })[0].Replace("No.", "").TrimEnd().TrimStart();
 
             //銘柄名
-            string strMeiara = src.Split(new char[] { '[' })[0].TrimStart().TrimEnd();
+            string strMeigara = src.Split(new char[] { '[' })[0].TrimStart().TrimEnd();
 
             // For a bracket part "[No.12 / 1.5]" the No. is "12" and the ratio "1.5"; the name is
             // the text before the first '['.
-            ret[0] = strMeiara;
-            ret[1] = strKakeriru;
+            ret[0] = strMeigara;
+            ret[1] = strKakeritsu;
             ret[2] = strNo;
 
             return ret;

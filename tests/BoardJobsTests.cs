@@ -49,7 +49,7 @@ namespace BoardBrowser.Tests
 
             public string[] Rows()
             {
-                return context.t.Select(t => t.titleNo).Where(no => no != "").ToArray();
+                return context.titleLists.Select(t => t.titleNo).Where(no => no != "").ToArray();
             }
 
             // A save while another job holds the lock: refused with a message (closed here), and the
@@ -83,7 +83,7 @@ namespace BoardBrowser.Tests
             Assert.Equal("サンプル工業", board.context.companyName);
             Assert.Equal("4321.T", board.context.GetCodeAndExchange());
             Assert.Equal(Numbers(95, 56), board.Rows());
-            Assert.Equal("決算の見通し 95", board.context.t[0].title);
+            Assert.Equal("決算の見通し 95", board.context.titleLists[0].title);
             Assert.Equal("1,234", board.context.close);
             Assert.Equal("+12", board.context.change);
 
@@ -115,7 +115,7 @@ namespace BoardBrowser.Tests
         {
             Board board = new Board();
             board.Open("4321");
-            board.context.selectedTitle = board.context.t[1].title;
+            board.context.selectedTitle = board.context.titleLists[1].title;
             string body = board.yahoo.GetContents("94");
             Assert.Equal("サンプル工業（4321）の話題：チャート分析。<br>kabu_taroの94番目の投稿です。", body);
 
