@@ -299,9 +299,7 @@ namespace カブラウザもどき
 		//  HTMLから　TopicID番号取得
 		public int GetTopicId(HtmlDocument doc, bool isCheckLock) {
 
-			int ret = 0;
 			bool flag = false;
-			bool found = false;
 			string line = "";
 
 			if (doc.Title.ToString().Equals("Yahoo!掲示板 - エラー")) {
@@ -329,7 +327,6 @@ namespace カブラウザもどき
 		
 					string [] arry = line.Split('&');
 		
-					int i = 0;
 					foreach (string str in arry) {
 						// Pieces of three characters or fewer cannot hold "tid=" plus a value.
 						if (str.Length <= 3) {
@@ -399,7 +396,7 @@ namespace カブラウザもどき
 						string [] arry = {"mid=","\">"};
 						string [] splitstring = elem.OuterHtml.Split(arry,System.StringSplitOptions.None);
 						if (splitstring.Length > 1) {
-							line = (string)splitstring[1];
+							line = splitstring[1];
 							int no = 0;
 							if (int.TryParse(line, out no)) {
 								if (maxNo < no) {
@@ -633,8 +630,6 @@ namespace カブラウザもどき
 					}
 
 					foreach (HtmlElement elem in doc.GetElementsByTagName("A")) {
-						string attrib = elem.GetAttribute("href");
-						string match  = elem.InnerText;
 						// Keeps an older link when this page has none.
 						if (elem.InnerText == "前の40件") context.prevPage = elem.GetAttribute("href");
 						if (elem.InnerText == "次の40件") context.nextPage = elem.GetAttribute("href");
@@ -686,7 +681,6 @@ namespace カブラウザもどき
 				}
 				context.title = doc2.Title;
 
-				HtmlElementCollection all2   = doc2.All;
 				HtmlElementCollection tds = doc2.GetElementsByTagName("TD");
 
 				YahooSkin yahooSkin = context.GetSkin();
@@ -735,7 +729,6 @@ namespace カブラウザもどき
 				HtmlElementCollection all   = doc.All;
 				HtmlElementCollection divs  = doc.GetElementsByTagName("article");
 				HtmlElementCollection divs2 = doc.GetElementsByTagName("h3");
-				HtmlElementCollection divs3 = doc.GetElementsByTagName("p");
 
 				Console.WriteLine("message id: "+mid);
 				
@@ -763,17 +756,15 @@ namespace カブラウザもどき
 				foreach (HtmlElement elem in divs) {
 
 
-					HtmlElement elem2 = (HtmlElement)elem;
-
-					if (elem2.GetAttribute("className")=="title")
+					if (elem.GetAttribute("className")=="title")
 					{
-						if (elem2.InnerText.IndexOf(mid)!=-1) {
+						if (elem.InnerText.IndexOf(mid)!=-1) {
 							found=true;
 						}
 					}
-					if (elem2.GetAttribute("className")=="text" && found==true) {
-						if (elem2.InnerText.IndexOf(mid)!=-1) {
-							return elem2.InnerHtml;
+					if (elem.GetAttribute("className")=="text" && found==true) {
+						if (elem.InnerText.IndexOf(mid)!=-1) {
+							return elem.InnerHtml;
 						}
 					}
 				}
@@ -787,7 +778,6 @@ namespace カブラウザもどき
 		// 全タイトルリストの取得
 		public void SaveAllTitleList2(string code) {
 
-			int maxNo = 0;
 			// Empty or null codes, or an existing .dat file, mean nothing is saved.
 			if (code == "" || code == null) {
 				return;
@@ -804,7 +794,7 @@ namespace カブラウザもどき
 				return;
 			}
 			try {
-				int tid = GetTopicId(code);
+				GetTopicId(code);
 				TitleLists list = new TitleLists();
 				ndb.NavigateAndWait(GetBaseUrl());
 				string tPath = @".\Logs\kabu\"+ code + ".dat";
@@ -825,7 +815,7 @@ namespace カブラウザもどき
 						context.prevPage = "";
 						foreach (HtmlElement elem in doc.GetElementsByTagName("A")) {
 							if (elem.InnerText == "前の40件") {
-								context.prevPage = (string)elem.GetAttribute("href");
+								context.prevPage = elem.GetAttribute("href");
 								break;
 							}
 						}
@@ -934,7 +924,7 @@ namespace カブラウザもどき
 						context.prevPage = "";
 						foreach (HtmlElement elem in doc.GetElementsByTagName("A")) {
 							if (elem.InnerText == "前の5件") {
-								context.prevPage = (string)elem.GetAttribute("href");
+								context.prevPage = elem.GetAttribute("href");
 								break;
 							}
 						}

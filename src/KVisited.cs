@@ -54,7 +54,7 @@ namespace カブラウザもどき
                                 {
                                     // A marker after a single int means the code was at most four
                                     // ASCII bytes, stored whole in that int.
-                                    code = Encoding.ASCII.GetString(BitConverter.GetBytes((int)number));
+                                    code = Encoding.ASCII.GetString(BitConverter.GetBytes(number));
                                 }
                                 else
                                 {
@@ -62,8 +62,8 @@ namespace カブラウザもどき
                                     // gives four bytes and the first two bytes of the second are
                                     // kept, or one when the second is the 0xff padding of a
                                     // five-character code, so codes up to six characters round-trip.
-                                    code = Encoding.ASCII.GetString(BitConverter.GetBytes((int)last));
-                                    byte[] rest = BitConverter.GetBytes((int)number);
+                                    code = Encoding.ASCII.GetString(BitConverter.GetBytes(last));
+                                    byte[] rest = BitConverter.GetBytes(number);
                                     code += Encoding.ASCII.GetString(rest, 0, rest[1] == 0xff ? 1 : 2);
                                 }
 
@@ -188,9 +188,7 @@ namespace カブラウザもどき
 
                 foreach (byte b in Encoding.ASCII.GetBytes(c))
                 {
-                    byte b0 = (byte)((int)b);
-
-                    bytes[number++] = b0;
+                    bytes[number++] = b;
                 }
 
                 // Padding fills the code to a four-byte boundary. A one-character remainder gets
@@ -200,42 +198,36 @@ namespace カブラウザもどき
                 switch (length % 4)
                 {
                     case 1:
-                        bytes[number++] = (byte)((int)0xff);
-                        bytes[number++] = (byte)((int)0);
-                        bytes[number++] = (byte)((int)0);
+                        bytes[number++] = 0xff;
+                        bytes[number++] = 0;
+                        bytes[number++] = 0;
                         break;
                     case 2:
-                        bytes[number++] = (byte)((int)0);
-                        bytes[number++] = (byte)((int)0);
+                        bytes[number++] = 0;
+                        bytes[number++] = 0;
                         break;
                     case 3:
-                        bytes[number++] = (byte)((int)0);
+                        bytes[number++] = 0;
                         break;
                 }
 
-                foreach (byte b in BitConverter.GetBytes((int)-2))
+                foreach (byte b in BitConverter.GetBytes(-2))
                 {
-                    byte b0 = (byte)((int)b);
-
-                    bytes[number++] = b0;
+                    bytes[number++] = b;
                 }
 
                 List<int> lst = (List<int>)codes[c];
 
                 foreach (int num in lst)
                 {
-                    foreach (byte b in BitConverter.GetBytes((int)num))
+                    foreach (byte b in BitConverter.GetBytes(num))
                     {
-                        byte b0 = (byte)((int)b);
-
-                        bytes[number++] = b0;
+                        bytes[number++] = b;
                     }
 
-                    foreach (byte b in BitConverter.GetBytes((int)-1))
+                    foreach (byte b in BitConverter.GetBytes(-1))
                     {
-                        byte b0 = (byte)((int)b);
-
-                        bytes[number++] = b0;
+                        bytes[number++] = b;
                     }
                 }
             }
