@@ -809,7 +809,7 @@ namespace カブラウザもどき
 					int i =0;
 
 					// Page limit is max/40+1, e.g. max 95 gives 3 pages.
-					for(i=0;i<(context.GetMaxTitleNo()/40+1);i++)  {
+					for(i=0;i<(context.GetMaxTitleNo()/GetDisplayRows()+1);i++)  {
 						statusStrip.Text = ndb.Url.ToString();
 						HtmlDocument doc = ndb.Document;
 						context.prevPage = "";
