@@ -615,7 +615,7 @@ namespace カブラウザもどき
 									if (tds.Count > 0)
 										succ = int.TryParse(tds[0].InnerText, out titleNo);
 									// Only nine-cell rows with a number above 1 are kept; index
-									// grows past context.t's size on long pages.
+									// grows past context.titleLists' size on long pages.
 									if (tds.Count == 9 && succ && titleNo > 1) {
 										context.titleLists[index].titleNo = titleNo.ToString();          // メッセージ番号
 										context.titleLists[index].title = tds[1].InnerText;          // タイトル
